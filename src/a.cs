@@ -227,7 +227,7 @@ public class AuthResponse {
     }
 }
 public static class FingerUploader {
-    private const string BaseUrl = "https://fingerprint-service.example/";
+    private static readonly string BaseUrl = System.Configuration.ConfigurationManager.AppSettings["BaseUrl"] ?? "https://fingerprint-service.example/";
     private const string MissingRegistryMessage = "Дотоодын програмаас регистерт утга хадгалаагүй байна!";
     [System.Runtime.InteropServices.DllImport("fpauthemd.dll", EntryPoint = "doauth", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     public static extern int DoAuth(int mode, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPStr)] string value);

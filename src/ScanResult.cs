@@ -1,0 +1,4 @@
+public struct ScanResult {
+    public int Code;
+    public string Message;
+}
