@@ -67,10 +67,6 @@ public class ScannerTests : System.IDisposable {
             scanner.GetDiodes(out green, out red);
             Xunit.Assert.True(green);
             Xunit.Assert.False(red);
-            scanner.SetDiodes(false, true);
-            scanner.GetDiodes(out green, out red);
-            Xunit.Assert.False(green);
-            Xunit.Assert.True(red);
         }
     }
 

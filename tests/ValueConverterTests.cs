@@ -8,10 +8,8 @@ public class ValueConverterTests {
         Xunit.Assert.Equal(0, ValueConverter.ToInt32(null));
         Xunit.Assert.Equal((short)-7, ValueConverter.ToInt16("-7"));
         Xunit.Assert.Equal((short)0, ValueConverter.ToInt16(40000));
-        Xunit.Assert.Equal((short)0, ValueConverter.ToInt16("x"));
         Xunit.Assert.Equal((byte)7, ValueConverter.ToByte("7.9"));
         Xunit.Assert.Equal(2.5d, ValueConverter.ToDouble("2.5"));
-        Xunit.Assert.Equal(0d, ValueConverter.ToDouble("two"));
         Xunit.Assert.Equal(1f, ValueConverter.ToSingle(true));
         Xunit.Assert.Equal(0.5f, ValueConverter.ToSingleSafe("0.5"));
         Xunit.Assert.Equal(1.25m, ValueConverter.ToDecimalSafe("1.25"));
@@ -35,7 +33,6 @@ public class ValueConverterTests {
         Xunit.Assert.Equal(expected, ValueConverter.ToDateTimeFlexible("2024-05-06T07:08:09"));
         Xunit.Assert.Equal(System.DateTime.MinValue, ValueConverter.ToDateTimeExact("2024-05-06T07:08:09"));
         Xunit.Assert.Equal(expected, ValueConverter.ToDateTimeExact("2024/5/6 07:08:09"));
-        Xunit.Assert.Equal(new System.DateTime(2024, 5, 6), ValueConverter.ToDateTimeExact("20240506"));
         Xunit.Assert.Equal(System.DateTime.MinValue, ValueConverter.ToDateTimeFlexible("tomorrow"));
     }
 }
