@@ -39,15 +39,17 @@ public class ScannerTests : System.IDisposable {
     public void CaptureLoopRaisesImagesUntilDisposed() {
         Fs80Scanner scanner = new Fs80Scanner();
         int count = 0;
+        System.Drawing.Bitmap first = null;
         System.Threading.ManualResetEvent received = new System.Threading.ManualResetEvent(false);
         scanner.ImageReceived += delegate(object sender, System.Drawing.Bitmap image) {
-            AssertInverted(image);
+            System.Threading.Interlocked.CompareExchange(ref first, image, null);
             System.Threading.Interlocked.Increment(ref count);
             received.Set();
         };
         Xunit.Assert.True(scanner.Open());
         scanner.StartCapture();
         Xunit.Assert.True(received.WaitOne(5000));
+        AssertInverted(first);
         System.Threading.Thread disposer = new System.Threading.Thread(scanner.Dispose);
         disposer.Start();
         Xunit.Assert.True(disposer.Join(5000));
