@@ -98,9 +98,12 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
         return IsOpen;
     }
     /// <summary>
-    /// Each call starts a new thread. Dispose waits for only one stop signal.
+    /// A call while capture runs does nothing, so Dispose has only one thread to stop.
     /// </summary>
     public void StartCapture() {
+        if (captureThread != null) {
+            return;
+        }
         captureThread = new System.Threading.Thread(new System.Threading.ThreadStart(CaptureLoop));
         captureThread.Name = "FS80 Capture";
         captureThread.Start();
@@ -120,6 +123,7 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
         stopEvent.Set();
         if (captureThread != null) {
             stoppedEvent.WaitOne();
+            captureThread = null;
         }
         if (IsOpen) {
             CloseScanDevice(deviceHandle);
@@ -132,7 +136,9 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
         }
         Rgb size;
         size = default(Rgb);
-        GetImageSize(deviceHandle, out size);
+        if (!GetImageSize(deviceHandle, out size)) {
+            return null;
+        }
         // Blue carries the byte count of the image. Red and Green carry width and height, and the
         // buffer is read row by row with width Red.
         byte[] buffer = new byte[size.Blue];
@@ -170,7 +176,10 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
             if (IsOpen && HasFingerOnSensor() && ImageReceived != null) {
                 // Raised on the capture thread, so handlers that touch controls must marshal to
                 // the UI thread.
-                ImageReceived(this, CaptureBitmap());
+                System.Drawing.Bitmap bitmap = CaptureBitmap();
+                if (bitmap != null) {
+                    ImageReceived(this, bitmap);
+                }
             }
         }
         // Dispose blocks on this signal, so it must run after the loop exits.
@@ -329,7 +338,7 @@ public static class FingerUploader {
                 result.Message = "Параметер буруу.";
                 return result;
             }
-            System.Net.Http.MultipartFormDataContent content = new System.Net.Http.MultipartFormDataContent();
+            using System.Net.Http.MultipartFormDataContent content = new System.Net.Http.MultipartFormDataContent();
             // Both data files must exist in the current directory. A missing file throws and is
             // reported as code 108.
             System.Net.Http.ByteArrayContent firstFile = new System.Net.Http.ByteArrayContent(System.IO.File.ReadAllBytes(System.IO.Directory.GetCurrentDirectory() + "/data.dat"));
@@ -338,9 +347,9 @@ public static class FingerUploader {
             secondFile.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("multipart/form-data");
             content.Add(firstFile, "file", "data.dat");
             content.Add(secondFile, "file1", "data1.dat");
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             // Blocks the calling thread until the whole response arrives.
-            System.Net.Http.HttpResponseMessage response = client.PostAsync(url, content).Result;
+            using System.Net.Http.HttpResponseMessage response = client.PostAsync(url, content).Result;
             response.EnsureSuccessStatusCode();
             // Deserialisation yields null when the body is empty or literally null, and that is
             // reported as code 110.
@@ -595,7 +604,8 @@ public class BitmapSaver {
     }
     /// <summary>
     /// Writes a complete 8-bit greyscale bitmap into the caller's stream at its current position.
-    /// Any exception stops writing silently and can leave a truncated image in the stream.
+    /// Any exception stops writing and reaches the caller, and can leave a truncated image in the
+    /// stream.
     /// </summary>
     public static void WriteBmpToStream(byte[] image, int width, int height, ref System.IO.MemoryStream stream) {
         ushort bitCount = 8;
@@ -654,11 +664,13 @@ public class BitmapSaver {
                 }
             }
         } catch (System.Exception) {
+            throw;
         }
     }
     /// <summary>
     /// Same layout as WriteBmpToStream, but it writes to finger.bmp in the current directory and
-    /// overwrites any earlier file. A failure part way leaves a partial file.
+    /// overwrites any earlier file. A failure part way leaves a partial file and reaches the
+    /// caller.
     /// </summary>
     public static void SaveBmp(byte[] image, int width, int height) {
         ushort bitCount = 8;
@@ -686,8 +698,8 @@ public class BitmapSaver {
             fileHeader.FileSize = fileHeader.OffsetBits + (stride * infoHeader.BitCount + 31) / 32 * 4 * infoHeader.Height;
             fileHeader.Reserved1 = 0;
             fileHeader.Reserved2 = 0;
-            System.IO.Stream file = System.IO.File.Open("finger.bmp", System.IO.FileMode.Create, System.IO.FileAccess.Write);
-            System.IO.BinaryWriter writer = new System.IO.BinaryWriter(file);
+            using System.IO.Stream file = System.IO.File.Open("finger.bmp", System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            using System.IO.BinaryWriter writer = new System.IO.BinaryWriter(file);
             writer.Write(StructToBytes(fileHeader, 14));
             writer.Write(StructToBytes(infoHeader, infoSize));
             for (int index = 0; index < paletteSize; index++) {
@@ -704,11 +716,12 @@ public class BitmapSaver {
                     writer.Write(rows, 0, stride - width);
                 }
             }
-            // The file is closed before the writer. Any exception before this point skips both
-            // closes.
+            // The file is closed before the writer. An exception before this point closes both
+            // as it leaves the try block.
             file.Close();
             writer.Close();
         } catch (System.Exception) {
+            throw;
         }
     }
     public BitmapSaver() {

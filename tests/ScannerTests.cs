@@ -32,6 +32,8 @@ public class ScannerTests : System.IDisposable {
             Xunit.Assert.True(scanner.Open());
             Xunit.Assert.True(scanner.HasFingerOnSensor());
             AssertInverted(scanner.CaptureBitmap());
+            System.IO.File.Delete(imagePath);
+            Xunit.Assert.Null(scanner.CaptureBitmap());
         }
     }
 
@@ -50,9 +52,12 @@ public class ScannerTests : System.IDisposable {
         scanner.StartCapture();
         Xunit.Assert.True(received.WaitOne(5000));
         AssertInverted(first);
-        System.Threading.Thread disposer = new System.Threading.Thread(scanner.Dispose);
-        disposer.Start();
-        Xunit.Assert.True(disposer.Join(5000));
+        for (int call = 0; call < 2; call++) {
+            System.Threading.Thread disposer = new System.Threading.Thread(scanner.Dispose);
+            disposer.IsBackground = true;
+            disposer.Start();
+            Xunit.Assert.True(disposer.Join(5000));
+        }
         Xunit.Assert.False(scanner.IsOpen);
         int afterDispose = count;
         System.Threading.Thread.Sleep(1200);
