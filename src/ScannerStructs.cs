@@ -1,10 +1,10 @@
 /// <summary>
-/// Filled by ftrScanGetImageSize: Red is the width, Green the height and Blue the byte count.
+/// Filled by ftrScanGetImageSize.
 /// </summary>
-public struct Rgb {
-    public int Red;
-    public int Green;
-    public int Blue;
+public struct ImageSize {
+    public int Width;
+    public int Height;
+    public int ByteCount;
 }
 /// <summary>
 /// Filled by ftrScanIsFingerPresent with the size of the image on the sensor.

@@ -83,7 +83,7 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
     [System.Runtime.InteropServices.DllImport("ftrScanAPI.dll", EntryPoint = "ftrScanGetDiodesStatus")]
     private static extern bool GetDiodesStatus(System.IntPtr handle, out bool green, out bool red);
     [System.Runtime.InteropServices.DllImport("ftrScanAPI.dll", EntryPoint = "ftrScanGetImageSize")]
-    private static extern bool GetImageSize(System.IntPtr handle, out Rgb size);
+    private static extern bool GetImageSize(System.IntPtr handle, out ImageSize size);
     [System.Runtime.InteropServices.DllImport("ftrScanAPI.dll", EntryPoint = "ftrScanGetImage")]
     private static extern bool ReadImage(System.IntPtr handle, int dose, byte[] buffer);
     private System.Threading.AutoResetEvent stopEvent = new System.Threading.AutoResetEvent(false);
@@ -134,20 +134,19 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
         if (!IsOpen) {
             return null;
         }
-        Rgb size;
-        size = default(Rgb);
+        ImageSize size;
+        size = default(ImageSize);
         if (!GetImageSize(deviceHandle, out size)) {
             return null;
         }
-        // Blue carries the byte count of the image. Red and Green carry width and height, and the
-        // buffer is read row by row with width Red.
-        byte[] buffer = new byte[size.Blue];
+        // The buffer is read row by row, Width bytes to a row.
+        byte[] buffer = new byte[size.ByteCount];
         ReadImage(deviceHandle, 4, buffer);
-        System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(size.Red, size.Green);
-        for (int x = 0; x < size.Red; x++) {
-            for (int y = 0; y < size.Green; y++) {
+        System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(size.Width, size.Height);
+        for (int x = 0; x < size.Width; x++) {
+            for (int y = 0; y < size.Height; y++) {
                 // Scanner bytes are inverted, so a stored value of 0 becomes white (255).
-                int shade = 255 - buffer[y * size.Red + x];
+                int shade = 255 - buffer[y * size.Width + x];
                 bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(shade, shade, shade));
             }
         }

@@ -6,7 +6,7 @@
 #include <stdlib.h>
 #include <string.h>
 
-typedef struct { int width; int height; int byte_count; } image_size; /* Rgb */
+typedef struct { int width; int height; int byte_count; } image_size; /* ImageSize */
 typedef struct { int width; int height; } capture_info;               /* CaptureInfo */
 typedef struct { char *path; int green; int red; } device;
 
