@@ -135,7 +135,6 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
             return null;
         }
         ImageSize size;
-        size = default(ImageSize);
         if (!GetImageSize(deviceHandle, out size)) {
             return null;
         }
@@ -161,7 +160,6 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
     }
     public bool HasFingerOnSensor() {
         CaptureInfo info;
-        info = default(CaptureInfo);
         return IsFingerPresent(deviceHandle, out info);
     }
     public event ImageReceivedHandler ImageReceived;
@@ -281,8 +279,7 @@ public static class FingerUploader {
     /// </summary>
     public static ScanResult UploadFingerprint(int mode, string loginName) {
         System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-        ScanResult result;
-        result = default(ScanResult);
+        ScanResult result = default(ScanResult);
         try {
             // The pause is applied only when the last successful upload was under 5 seconds ago,
             // and it then sleeps a full 5 seconds, not just the remainder.
@@ -436,7 +433,6 @@ public class ValueConverter {
     /// </summary>
     public static decimal ToDecimalSafe(object value) {
         decimal result;
-        result = default(decimal);
         if (System.Convert.IsDBNull(value)) {
             return decimal.Zero;
         }
