@@ -88,8 +88,6 @@ public class Fs80Scanner : IImageSource, System.IDisposable {
     private static extern bool ReadImage(System.IntPtr handle, int dose, byte[] buffer);
     private System.Threading.AutoResetEvent stopEvent = new System.Threading.AutoResetEvent(false);
     private System.Threading.AutoResetEvent stoppedEvent = new System.Threading.AutoResetEvent(false);
-    public Fs80Scanner() {
-    }
     public bool Open() {
         if (!IsOpen) {
             deviceHandle = OpenScanDevice();
@@ -228,8 +226,6 @@ public class AuthResponse {
         set {
             requestId = value;
         }
-    }
-    public AuthResponse() {
     }
 }
 public static class FingerUploader {
@@ -543,8 +539,6 @@ public class ValueConverter {
         System.DateTime.TryParseExact(System.Convert.ToString(value), new string[]{"G", "yyyyMMdd HH:mm:ss", "yyyy/M/d HH:mm:ss", "yyyy-M-d HH:mm:ss", "yyyy.M.d HH:mm:ss", "yyyyMMdd", "yyyy/M/d", "yyyy-M-d", "yyyy.M.d"}, null, System.Globalization.DateTimeStyles.None, out result);
         return result;
     }
-    public ValueConverter() {
-    }
 }
 public class BitmapSaver {
     /// <summary>
@@ -718,8 +712,6 @@ public class BitmapSaver {
         } catch (System.Exception) {
             throw;
         }
-    }
-    public BitmapSaver() {
     }
     public struct BitmapFileHeader {
         public ushort Type;
